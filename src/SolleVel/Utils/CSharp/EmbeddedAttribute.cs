@@ -1,0 +1,9 @@
+using System;
+
+namespace Microsoft.CodeAnalysis
+{
+    [Embedded]
+    internal sealed class EmbeddedAttribute : Attribute
+    {
+    }
+}

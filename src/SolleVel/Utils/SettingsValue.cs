@@ -1,0 +1,7 @@
+namespace SolleVel.Utils
+{
+    public enum Settings {
+        ChatWindowFontSize,
+        ChatWindowSettings
+    }
+}
