@@ -3,11 +3,13 @@ using UnityEngine;
 using UnityEngine.UI;
 using System.Collections.Generic;
 using SparkleServices;
+using SparkleServices.Chat;
 using UnityEngine.EventSystems;
 using System;
 using System.Globalization;
 using SPTESL;
 using Pixelplacement;
+using SolleVel.Utils.RichText;
 
 namespace SolleVel.Mono;
 
@@ -32,8 +34,9 @@ public class ChatMessageTextField : MonoBehaviour, IPointerClickHandler, IPointe
     private int _lastLinkIndex = -1;
     private static readonly Dictionary<string, string> _linkIdLookup = new Dictionary<string, string>();
     private bool _isHovering;
+    private RichTextFormatter _formatter;
 
-    public void Initialize(InputField legacyInput, int fontSize)
+    public void Initialize(InputField legacyInput, int fontSize, MessageType messageType, RichTextFormatter formatter)
     {
         if (_richText != null)
         {
@@ -45,6 +48,7 @@ public class ChatMessageTextField : MonoBehaviour, IPointerClickHandler, IPointe
             return;
         }
         _legacyInput = legacyInput;
+        _formatter = formatter;
         _uiCamera = legacyInput.GetComponentInParent<Canvas>()?.worldCamera;
         // Use the parent of the legacy text component, falling back to the canvas.
         Transform containerParent = null;
@@ -92,6 +96,7 @@ public class ChatMessageTextField : MonoBehaviour, IPointerClickHandler, IPointe
         _richText.color = legacyInput.textComponent.color;
         _richText.enableWordWrapping = true;
         _richText.fontSize = fontSize;
+        _richText.spriteAsset = formatter.EmojiSpriteSheet?.Asset;
 
         // Apply copied TMP font if available
         if (tmpFont != null)
@@ -127,24 +132,42 @@ public class ChatMessageTextField : MonoBehaviour, IPointerClickHandler, IPointe
         _username = username;
         _message = message;
         _timestamp = timestamp;
+        FormatText();
+    }
 
+    public void SetFontSize(int fontSize)
+    {
+        if (_richText == null)
+        {
+            return;
+        }
+
+        _richText.fontSize = fontSize;
+        if (_message != null)
+        {
+            FormatText();
+        }
+    }
+
+    private void FormatText()
+    {
         int smallerSize = (int)_richText.fontSize - 1*4; // Adjust as needed for timestamp size
         CultureInfo culture = new CultureInfo(LocalizationManager.Instance.CurrentCultureName);
         string formattedTimestamp;
         if (LocalizationManager.Instance.CurrentCultureName == "pl-PL")
         {
             // Polish uses a fixed 24-hour format without seconds.
-            formattedTimestamp = timestamp.ToString("HH:mm");
+            formattedTimestamp = _timestamp.ToString("HH:mm");
         }
         else
         {
-            formattedTimestamp = timestamp.ToString("t", culture);
+            formattedTimestamp = _timestamp.ToString("t", culture);
         }
 
         _formattedText =
-            $"<b>{EscapeRichText(username)}</b> " +
+            $"<b>{EscapeRichText(_username)}</b> " +
             $"<color=#888888><size={smallerSize}>{formattedTimestamp}</size></color>\n" +
-            $"{EscapeRichText(message)}";
+            $"{_formatter.Format(_message)}";
 
         _richText.text = _formattedText;
     }
@@ -234,7 +257,7 @@ public class ChatMessageTextField : MonoBehaviour, IPointerClickHandler, IPointe
         if (linkIndex != -1)
         {
             TMP_LinkInfo linkInfo = _richText.textInfo.linkInfo[linkIndex];
-            string linkId = ResolveLinkId(linkInfo.GetLinkID());
+            string linkId = _formatter.ResolveLinkId(linkInfo.GetLinkID());
             if (linkId.StartsWith("http"))
             {
                 if (IsWebUrl(linkId))

@@ -6,7 +6,7 @@ using System.Reflection;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using SparkleServices.Inventory;
+using static SparkleServices.Inventory;
 using SolleVel.Patch.Inventory;
 
 namespace SolleVel.Patch
@@ -19,8 +19,8 @@ namespace SolleVel.Patch
         public static void Awake_Postfix(DeckTile __instance)
         {
             // Move the invalid icon to the top right corner
-            var deckNameText = (Text)typeof(DeckTile).GetField("DeckNameText", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(__instance)!;
-            var invalidIcon = (GameObject)typeof(DeckTile).GetField("InvalidIcon", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(__instance)!;
+            var deckNameText = (Text)typeof(DeckTile).GetField("DeckNameText", BindingFlags.Public | BindingFlags.Instance).GetValue(__instance)!;
+            var invalidIcon = (GameObject)typeof(DeckTile).GetField("InvalidIcon", BindingFlags.Public | BindingFlags.Instance).GetValue(__instance)!;
             invalidIcon.transform.SetParent(__instance.transform, false);
             RectTransform iconRectTransform = invalidIcon.GetComponent<RectTransform>();
             iconRectTransform.anchorMin = new Vector2(1, 1);
@@ -48,7 +48,7 @@ namespace SolleVel.Patch
         [HarmonyPatch(nameof(DeckTile.SetData), new Type[] { typeof(Deck), typeof(bool) })]
         public static void SetData_Prefix(Deck deck, bool disableInvalid, DeckTile __instance)
         {
-            var deckNameText = (Text)typeof(DeckTile).GetField("DeckNameText", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(__instance)!;
+            var deckNameText = (Text)typeof(DeckTile).GetField("DeckNameText", BindingFlags.Public | BindingFlags.Instance).GetValue(__instance)!;
             if (deckNameText == null)
             {
                 return;

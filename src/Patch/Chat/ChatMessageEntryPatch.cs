@@ -4,6 +4,7 @@ using BepInEx.Logging;
 using HarmonyLib;
 using SparkleServices.Chat;
 using SolleVel.Component.Chat;
+using SolleVel.Mono;
 using SolleVel.Utils;
 using UnityEngine.UI;
 

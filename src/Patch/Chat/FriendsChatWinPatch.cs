@@ -3,6 +3,7 @@ using HarmonyLib;
 using SparkleServices.Chat;
 using SolleVel.Component;
 using SolleVel.Component.Chat;
+using SolleVel.Mono;
 using SolleVel.Utils;
 using SolleVel.Utils.RichText;
 using TMPro;

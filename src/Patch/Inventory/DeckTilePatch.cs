@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Reflection;
 using HarmonyLib;
-using SparkleServices.Inventory;
+using static SparkleServices.Inventory;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -6,7 +6,7 @@ using Pixelplacement;
 using SimpleJSON;
 using SparkleServices;
 using SparkleServices.HTTPUtils;
-using SparkleServices.Inventory;
+using static SparkleServices.Inventory;
 using SolleVel.Patch.Stats;
 using SolleVel.Utils;
 

@@ -2,12 +2,12 @@ using UnityEngine;
 
 namespace SolleVel.Utils;
 
-public class RectUtilities
+public static class RectUtilities
 {
     /// <summary>
     /// Increases the size of a <see cref="RectTransform"/> uniformly in all directions.
     /// </summary>
-    public static void IncreaseSize(RectTransform rectTransform, float size)
+    public static void IncreaseSize(this RectTransform rectTransform, float size)
     {
         var bl = rectTransform.offsetMin;
         var tr = rectTransform.offsetMax;
@@ -25,7 +25,7 @@ public class RectUtilities
     /// <summary>
     /// Decreases the size of a <see cref="RectTransform"/> uniformly in all directions.
     /// </summary>
-    public static void DecreaseSize(RectTransform rectTransform, float size)
+    public static void DecreaseSize(this RectTransform rectTransform, float size)
     {
         var bl = rectTransform.offsetMin;
         var tr = rectTransform.offsetMax;
@@ -49,7 +49,7 @@ public class RectUtilities
     /// <param name="right">The right padding value.</param>
     /// <param name="top">The top padding value.</param>
     /// <param name="bottom">The bottom padding value.</param>
-    public static void StretchToParent(RectTransform child, float left = 0f, float right = 0f, float top = 0f, float bottom = 0f)
+    public static void StretchToParent(this RectTransform child, float left = 0f, float right = 0f, float top = 0f, float bottom = 0f)
     {
         child.anchorMin = Vector2.zero;  // Bottom-left corner
         child.anchorMax = Vector2.one;   // Top-right corner
@@ -65,7 +65,7 @@ public class RectUtilities
     /// <param name="left">The padding on the left side.</param>
     /// <param name="right">The padding on the right side.</param>
     /// <param name="bottom">The bottom padding value.</param>
-    public static void StretchHorizontallyToBottom(RectTransform child, float left = 0f, float right = 0f, float bottom = 0f)
+    public static void StretchHorizontallyToBottom(this RectTransform child, float left = 0f, float right = 0f, float bottom = 0f)
     {
         var height = child.rect.height;
         child.anchorMin = new Vector2(0f, 0f);
@@ -82,7 +82,7 @@ public class RectUtilities
     /// <param name="left">The padding on the left side.</param>
     /// <param name="right">The padding on the right side.</param>
     /// <param name="top">The top padding value.</param>
-    public static void StretchHorizontallyToTop(RectTransform child, float left = 0f, float right = 0f, float top = 0f)
+    public static void StretchHorizontallyToTop(this RectTransform child, float left = 0f, float right = 0f, float top = 0f)
     {
         var height = child.rect.height;
         child.anchorMin = new Vector2(0f, 1f);
