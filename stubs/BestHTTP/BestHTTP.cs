@@ -1,6 +1,6 @@
 // Stand-in for BestHTTP, the game's HTTP client, over HttpClient. Send completes the request and then calls
-// the callback (null when the connection fails). HTTPManager.LocalServer, when set, sends every request to that
-// address on this machine, keeping path, query and the original Host header.
+// the callback (null when the connection fails). HTTPManager.LocalServer sends every request to that address on
+// this machine, keeping path, query and the original Host header; with none set, no request leaves.
 using System;
 using System.Collections.Generic;
 using System.Net.Http;
@@ -61,9 +61,15 @@ namespace BestHTTP
         public HTTPRequest Send()
         {
             if (DisableCache || HTTPManager.IsCachingDisabled) AddHeader("Cache-Control", "no-cache");
-            var target = HTTPManager.LocalServer != null ? new Uri(HTTPManager.LocalServer, Uri.PathAndQuery) : Uri;
+            // No network here: with no local server set, the connection fails.
+            if (HTTPManager.LocalServer == null)
+            {
+                _callback?.Invoke(this, null);
+                return this;
+            }
+            var target = new Uri(HTTPManager.LocalServer, Uri.PathAndQuery);
             var message = new HttpRequestMessage(new HttpMethod(MethodType.ToString().ToUpperInvariant()), target);
-            if (HTTPManager.LocalServer != null) message.Headers.Host = Uri.Authority;
+            message.Headers.Host = Uri.Authority;
             EnumerateHeaders((name, values) => message.Headers.TryAddWithoutValidation(name, values), false);
 
             HTTPResponse response = null;

@@ -1,4 +1,4 @@
-// Stand-in for the game's servers: an HttpListener on 127.0.0.1 (a free port) that answers a GET with the file of
+// Stand-in for the game's servers: an HttpListener for 127.0.0.1 (a free port) that answers a GET with the file of
 // that path from the folder it is given, 404 where there is none, and keeps each request for the caller to read.
 using System;
 using System.Collections.Generic;
@@ -32,7 +32,9 @@ namespace GameServer
             var port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
             Address = new Uri($"http://127.0.0.1:{port}/");
-            _listener.Prefixes.Add(Address.ToString());
+            // A wildcard host, as the listener matches prefixes by the Host header (the game's own host is kept);
+            // it listens on every interface, so only this machine is answered.
+            _listener.Prefixes.Add($"http://*:{port}/");
             _listener.Start();
             _listener.BeginGetContext(OnContext, null);
         }
@@ -45,11 +47,17 @@ namespace GameServer
             _listener.BeginGetContext(OnContext, null);
 
             var request = context.Request;
+            using var response = context.Response;
+            var client = request.RemoteEndPoint.Address;
+            if (!IPAddress.IsLoopback(client.IsIPv4MappedToIPv6 ? client.MapToIPv4() : client))
+            {
+                response.StatusCode = 403;
+                return;
+            }
             var headers = request.Headers.AllKeys.ToDictionary(k => k, k => request.Headers[k], StringComparer.OrdinalIgnoreCase);
             lock (_requests) _requests.Add(new ServerRequest(request.Headers["Host"], request.Url.AbsolutePath, headers));
 
             var file = Path.Combine(_folder, Uri.UnescapeDataString(request.Url.AbsolutePath).TrimStart('/'));
-            using var response = context.Response;
             if (request.HttpMethod == "GET" && File.Exists(file))
             {
                 var body = File.ReadAllBytes(file);

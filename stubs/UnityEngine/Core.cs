@@ -299,7 +299,7 @@ namespace UnityEngine
         /// <summary>Destroys every object and coroutine, for a fresh scene.</summary>
         public static void Reset()
         {
-            foreach (var go in objects.ToList()) go.destroyed = true;
+            foreach (var o in objects.ToList().Concat<Object>(objects.SelectMany(go => go.components))) o.destroyed = true;
             objects.Clear();
             coroutines.Clear();
             Exceptions.Clear();
