@@ -190,7 +190,7 @@ namespace SolleVel.Patch.Stats
 			
 			UpdateDeckImages(opponentDeckImages, __instance);
 			
-			if (matchEntryData.matchMode == MatchMode.AI.ToString() || matchEntryData.matchMode == MatchMode.FriendlyMatch.ToString())
+			if (matchEntryData.matchMode == MatchMode.FriendlyMatch.ToString())
 				return;
 			
 			Image opponentDeckImage = opponentDeckImages[0];
