@@ -186,16 +186,16 @@ namespace SPTESL
         private void OnDisable() { }
 
         /// <summary>The main menu as the game has it: the bottom-left buttons, the friends window, and the seeking window, hidden.</summary>
-        public static MatchSeekingWin Open(bool withFriendsButton = true)
+        public static MatchSeekingWin Open()
         {
             var menu = Prefab.Node(Prefab.Canvas, "MainMenu").transform;
             var buttons = Prefab.Node(Prefab.Node(menu, "MainMenuOverlay_Desktop").transform, "Layout_BottomLeftBtns").transform;
-            if (withFriendsButton) Prefab.Add<Button>(buttons, "Core_Btn_Friends");
+            Prefab.Add<Button>(buttons, "Core_Btn_Friends");
             Prefab.Add<Button>(buttons, "Core_Btn_Settings");
-            Prefab.Node(menu, "FriendsWinDesktop");
             var root = Prefab.Inactive(menu, "MatchSeekingWin");
             Prefab.Node(root.transform, "Overlay");
             Prefab.Node(menu, "MatchResultsWin");
+            Prefab.Node(menu, "FriendsWinDesktop");
             return root.AddComponent<MatchSeekingWin>();
         }
     }

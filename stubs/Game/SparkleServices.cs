@@ -160,16 +160,16 @@ namespace SparkleServices
     /// <summary>Push notifications: the game's PubSub keeps what is pushed and hands it on in Update.</summary>
     public class PubSub : Singleton<PubSub>
     {
-        private static readonly List<KeyValuePair<string, string>> pending = new();
+        private readonly List<KeyValuePair<string, string>> _pending = new();
 
-        public static readonly List<KeyValuePair<string, string>> Delivered = new();
+        public List<KeyValuePair<string, string>> Delivered { get; } = new();
 
-        public static void CreatePushNotification(string type, string json) => pending.Add(new(type, json));
+        public static void CreatePushNotification(string type, string json) => Instance._pending.Add(new(type, json));
 
         private void Update()
         {
-            Delivered.AddRange(pending);
-            pending.Clear();
+            Delivered.AddRange(_pending);
+            _pending.Clear();
         }
     }
 
