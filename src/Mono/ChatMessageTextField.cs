@@ -303,7 +303,7 @@ public class ChatMessageTextField : MonoBehaviour, IPointerClickHandler, IPointe
 
     private void ApplyHover(string linkId)
     {
-        string linkOpenTag = $"<link=\"{linkId}\"><mark={linkNormalColor}"; // Exactly match the formatting used in EscapeRichText
+        string linkOpenTag = $"<link=\"{linkId}\"><mark={_formatter.LinkColor}"; // Exactly match the formatting used in RichTextFormatter
 
         string updatedText = _formattedText.Replace(linkOpenTag, $"<link=\"{linkId}\"><mark={linkHoverColor}");
         _richText.text = updatedText;

@@ -30,8 +30,10 @@ public class WindowBehavior : MonoBehaviour, IBeginDragHandler, IDragHandler, IE
     {
         if (!_resizing) return;
 
-        // The corner is the bottom right one: dragging right or down makes the window larger
+        // The corner is the bottom right one: dragging right or down makes the window larger,
+        // and the top left corner stays where it is whatever the pivot
         rectTransform.sizeDelta += new Vector2(eventData.delta.x, -eventData.delta.y);
+        rectTransform.anchoredPosition += Vector2.Scale(eventData.delta, new Vector2(rectTransform.pivot.x, 1 - rectTransform.pivot.y));
     }
 
     public void OnEndDrag(PointerEventData eventData)

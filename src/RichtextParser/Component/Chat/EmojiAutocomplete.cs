@@ -24,12 +24,14 @@ namespace SolleVel.Component.Chat
             _emojiSpriteSheet = emojiSpriteSheet;
             _inputField = GetComponent<TMP_InputField>();
 
-            _suggestionList = new GameObject("EmojiSuggestions", typeof(RectTransform), typeof(Image), typeof(VerticalLayoutGroup));
+            _suggestionList = new GameObject("EmojiSuggestions", typeof(RectTransform), typeof(Image), typeof(VerticalLayoutGroup), typeof(ContentSizeFitter));
+            _suggestionList.GetComponent<ContentSizeFitter>().verticalFit = ContentSizeFitter.FitMode.PreferredSize;
             var listRect = _suggestionList.GetComponent<RectTransform>();
             listRect.SetParent(transform, false);
             listRect.anchorMin = new Vector2(0, 1);
             listRect.anchorMax = new Vector2(0, 1);
             listRect.pivot = new Vector2(0, 0);
+            listRect.sizeDelta = new Vector2(260, 0);
             _suggestionList.GetComponent<Image>().color = new Color(0, 0, 0, .85f);
             _suggestionList.SetActive(false);
 
