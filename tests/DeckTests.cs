@@ -1,7 +1,4 @@
-using System.IO;
 using System.Linq;
-using BestHTTP;
-using GameServer;
 using SolleVel.Patch.Inventory;
 using SolleVel.Patch.Stats;
 using SparkleServices;
@@ -14,15 +11,6 @@ namespace SolleVel.Tests;
 
 public class DeckTests
 {
-    private static LocalGameServer Serve(params (string path, string content)[] files)
-    {
-        var folder = Directory.CreateTempSubdirectory().FullName;
-        foreach (var (path, content) in files) File.WriteAllText(Path.Combine(folder, path), content);
-        var server = new LocalGameServer(folder);
-        HTTPManager.LocalServer = server.Address;
-        return server;
-    }
-
     // The win/loss label's text as shown: nothing when the label is hidden.
     private static string Label(DeckTile tile)
     {
@@ -36,7 +24,7 @@ public class DeckTests
         Host.NewScene();
         InventoryPatch.DeckStats = [];
         StatsPatch.MatchEntryData = [new MatchEntryExtended { deckId = 1, deckName = "Fire" }, new MatchEntryExtended { deckId = 2, deckName = "Ice" }];
-        using var server = Serve(
+        using var server = Host.Serve(
             ("config.json", """{"API":"https://api.example","CarHerder":"https://herder.example"}"""),
             ("fetchInventory", """{"resultCode":"Success","decks":[{"id":1,"DisplayName":"Fire"},{"id":2,"DisplayName":"Ice"},{"id":3,"DisplayName":"Storm"}]}"""),
             ("fetchDeckStats", """{"items":[{"deckId":1,"wins":3,"losses":1},{"deckId":2,"wins":0,"losses":2}]}"""));

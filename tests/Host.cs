@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using BepInEx.Bootstrap;
 using BestHTTP;
+using GameServer;
 using UnityEngine;
 using Xunit;
 
@@ -38,6 +39,20 @@ public static class Host
         Input.Reset();
         PlayerPrefs.DeleteAll();
         HTTPManager.LocalServer = null;
+    }
+
+    /// <summary>Starts the game-server stand-in with these files and sends every request to it.</summary>
+    public static LocalGameServer Serve(params (string path, string content)[] files)
+    {
+        var folder = Directory.CreateTempSubdirectory().FullName;
+        foreach (var (path, content) in files)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(folder, path)));
+            File.WriteAllText(Path.Combine(folder, path), content);
+        }
+        var server = new LocalGameServer(folder);
+        HTTPManager.LocalServer = server.Address;
+        return server;
     }
 
     /// <summary>Runs the action with the console captured, and answers what it printed.</summary>

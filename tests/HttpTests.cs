@@ -1,7 +1,5 @@
-using System.IO;
 using System.Linq;
 using BestHTTP;
-using GameServer;
 using SimpleJSON;
 using SparkleServices;
 using SPTESL;
@@ -14,15 +12,6 @@ namespace SolleVel.Tests;
 
 public class HttpTests
 {
-    private static LocalGameServer Serve(params (string path, string content)[] files)
-    {
-        var folder = Directory.CreateTempSubdirectory().FullName;
-        foreach (var (path, content) in files) File.WriteAllText(Path.Combine(folder, path), content);
-        var server = new LocalGameServer(folder);
-        HTTPManager.LocalServer = server.Address;
-        return server;
-    }
-
     private static string Text(MenuNewsWidget root, string path) => root.transform.Find(path).GetComponent<TextMeshProUGUI>().text;
 
     private static bool Shown(MenuNewsWidget root, string path) => root.transform.Find(path).gameObject.activeSelf;
@@ -33,7 +22,7 @@ public class HttpTests
     public void ConfigFetchAsksLocalhost3000FirstAndHandsOnTheConfigsEndpoints()
     {
         Host.NewScene();
-        using var server = Serve(("config.json", """{"API":"https://api.example","CarHerder":"https://herder.example"}"""));
+        using var server = Host.Serve(("config.json", """{"API":"https://api.example","CarHerder":"https://herder.example"}"""));
 
         var services = ServicesManager.Instance;
         Engine.Step();
@@ -49,7 +38,7 @@ public class HttpTests
     public void ConfigFetchAsksGameConfigAddressWhenLocalFails()
     {
         Host.NewScene();
-        using var server = Serve();
+        using var server = Host.Serve();
 
         var services = ServicesManager.Instance;
         Engine.Step();
@@ -64,7 +53,7 @@ public class HttpTests
     {
         Host.NewScene();
         Application.OpenedURLs.Clear();
-        using var server = Serve(("news.json", """
+        using var server = Host.Serve(("news.json", """
             {"items":[
               {"title":"Season 2","content":"Decks &amp; more &lt;3","createdAt":"2024-03-05T12:00:00","url":"https://news.example/season-2"},
               {"title":"Patch 1.1","content":"Fixes","createdAt":"2024-12-24T12:00:00","url":"https://news.example/patch-1-1"},
@@ -101,7 +90,7 @@ public class HttpTests
     public void NewsWidgetShowsUnavailableWithoutNews()
     {
         Host.NewScene();
-        using var server = Serve();
+        using var server = Host.Serve();
 
         var widget = MenuNewsWidget.Open();
         Engine.Step();
@@ -116,7 +105,7 @@ public class HttpTests
     public void RequestCarriesVersionAndTokenWithCachingNotDisabled()
     {
         Host.NewScene();
-        using var server = Serve(("data.json", """{"answer":42}"""));
+        using var server = Host.Serve(("data.json", """{"answer":42}"""));
         ServicesManager.Instance.AuthData.token = "secret";
         JSONNode answer = null;
 

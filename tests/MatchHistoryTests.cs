@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.IO;
 using System.Linq;
-using BestHTTP;
-using GameServer;
 using SolleVel.Patch.Stats;
 using SparkleServices;
 using SPTESL;
@@ -47,13 +44,10 @@ public class MatchHistoryTests
     public void StatsResponseBringsExtendedDataThatMatchEntriesShow()
     {
         Host.NewScene();
-        var folder = Directory.CreateTempSubdirectory().FullName;
-        Directory.CreateDirectory(Path.Combine(folder, "v1"));
-        File.WriteAllText(Path.Combine(folder, "config.json"), """{"API":"https://api.sparkle.test/v1","CarHerder":"https://herder.sparkle.test"}""");
-        File.WriteAllText(Path.Combine(folder, "v1", "fetchStats"), FetchStats);
-        File.WriteAllText(Path.Combine(folder, "v1", "fetchExtendedData"), FetchExtendedData);
-        using var server = new LocalGameServer(folder);
-        HTTPManager.LocalServer = server.Address;
+        using var server = Host.Serve(
+            ("config.json", """{"API":"https://api.sparkle.test/v1","CarHerder":"https://herder.sparkle.test"}"""),
+            ("v1/fetchStats", FetchStats),
+            ("v1/fetchExtendedData", FetchExtendedData));
         var services = ServicesManager.Instance;
         LocalizationManager.Instance.SetLanguage("en");
         Engine.Step();
