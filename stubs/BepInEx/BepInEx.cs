@@ -55,16 +55,16 @@ namespace BepInEx.Bootstrap
 {
     public static class Chainloader
     {
-        public static GameObject ManagerObject { get; private set; }
+        private static GameObject _managerObject;
 
         /// <summary>Loads a plug-in assembly as BepInEx does: each [BepInPlugin] class is put on the manager object, so its Awake runs.</summary>
         public static BaseUnityPlugin[] LoadPlugin(string assemblyPath)
         {
             var assembly = Assembly.LoadFrom(assemblyPath);
-            ManagerObject ??= new GameObject("BepInEx_Manager");
+            _managerObject ??= new GameObject("BepInEx_Manager");
             return assembly.GetTypes()
                 .Where(t => typeof(BaseUnityPlugin).IsAssignableFrom(t) && t.GetCustomAttribute<BepInPlugin>() != null)
-                .Select(t => (BaseUnityPlugin)ManagerObject.AddComponent(t))
+                .Select(t => (BaseUnityPlugin)_managerObject.AddComponent(t))
                 .ToArray();
         }
     }

@@ -63,10 +63,8 @@ public class LocalizationManager : Singleton<LocalizationManager>
 
     public void UpdateObjects()
     {
-        foreach (var text in FindAll()) text.Refresh();
+        foreach (var text in Resources.FindObjectsOfTypeAll<LocalizeTextMeshProUGUI>()) text.Refresh();
     }
-
-    private static IEnumerable<LocalizeTextMeshProUGUI> FindAll() => Resources.FindObjectsOfTypeAll<LocalizeTextMeshProUGUI>();
 }
 
 public class MenuNewsWidget : MonoBehaviour

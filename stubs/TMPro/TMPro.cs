@@ -31,10 +31,8 @@ namespace TMPro
     public struct TMP_LinkInfo
     {
         internal string linkId;
-        internal string linkText;
 
         public string GetLinkID() => linkId;
-        public string GetLinkText() => linkText;
     }
 
     public class TMP_TextInfo
@@ -62,7 +60,7 @@ namespace TMPro
         {
             get
             {
-                var found = links.Matches(text ?? "").Select(m => new TMP_LinkInfo { linkId = m.Groups[1].Value, linkText = m.Groups[2].Value }).ToArray();
+                var found = links.Matches(text ?? "").Select(m => new TMP_LinkInfo { linkId = m.Groups[1].Value }).ToArray();
                 return new TMP_TextInfo { linkInfo = found, linkCount = found.Length };
             }
         }
@@ -113,6 +111,5 @@ namespace TMPro
         }
 
         public void ActivateInputField() => isFocused = true;
-        public void DeactivateInputField() => isFocused = false;
     }
 }

@@ -34,8 +34,6 @@ namespace UnityEngine
         public float z;
 
         public Vector3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
-
-        public static implicit operator Vector2(Vector3 v) => new(v.x, v.y);
     }
 
     public struct Vector4
@@ -58,7 +56,6 @@ namespace UnityEngine
         public Color(float r, float g, float b, float a) { this.r = r; this.g = g; this.b = b; this.a = a; }
 
         public static Color white => new(1f, 1f, 1f, 1f);
-        public static Color black => new(0f, 0f, 0f, 1f);
         public override string ToString() => $"RGBA({r}, {g}, {b}, {a})";
     }
 
@@ -129,10 +126,9 @@ namespace UnityEngine
 
     public class Material : Object
     {
-        public Shader shader { get; }
         public Texture mainTexture { get; set; }
 
-        public Material(Shader shader) { this.shader = shader; }
+        public Material(Shader shader) { }
     }
 
     public class Font : Object { }
