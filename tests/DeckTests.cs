@@ -43,6 +43,8 @@ public class DeckTests
         Assert.Equal("", Label(tiles[2]));
         tiles[0].SetData(services.Inventory.Decks[2], false); // a tile reused for a deck without stats
         Assert.Equal("", Label(tiles[0]));
+        Patch.Inventory.DeckTileAwakePatch.SetData_Prefix(services.Inventory.Decks[0], false, tiles[0]); // either twin alone shows the stats again
+        Assert.Equal("3/1 (75%)", Label(tiles[0]));
         var icon = (RectTransform)tiles[1].InvalidIcon.transform;
         Assert.Same(tiles[1].transform, icon.parent);
         Assert.Equal((new Vector2(1, 1), new Vector2(1, 1), new Vector2(-10, -10)), (icon.anchorMin, icon.pivot, icon.anchoredPosition));

@@ -97,6 +97,10 @@ namespace SolleVel.Patch
                 {
                     winLossRatioText.text = $"{ourDeck.wins}/{ourDeck.losses} ({ourDeck.GetWinRate()}%)";
                 }
+                else
+                {
+                    winLossRatioObj.SetActive(false);
+                }
 
                 var canvasGroup = winLossRatioObj.GetComponent<CanvasGroup>();
                 if (canvasGroup != null)

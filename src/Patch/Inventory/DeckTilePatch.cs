@@ -60,6 +60,7 @@ public class DeckTileAwakePatch
                 return;
             }
 
+            winLossRatioLabel.gameObject.SetActive(true);
             winLossRatioLabel.text = $"{deckStats.wins}/{deckStats.losses} ({deckStats.GetWinRate()}%)";
             UpdateWinLossLabelSize(winLossRatioLabel);
         }
@@ -102,6 +103,10 @@ public class DeckTileAwakePatch
             if (deckStats != null)
             {
                 newText.text = $"{deckStats.wins}/{deckStats.losses} ({deckStats.GetWinRate()}%)";
+            }
+            else
+            {
+                newTextObj.SetActive(false);
             }
 
             var cg = newTextObj.GetComponent<CanvasGroup>();
