@@ -180,7 +180,7 @@ public class ChatMessageTextField : MonoBehaviour, IPointerClickHandler, IPointe
             return linkId;
         }
 
-        string shortId = "ref:" + (_linkIdCounter++);
+        string shortId = "name-ref:" + (_linkIdCounter++);
         _linkIdLookup[shortId] = linkId;
         return shortId;
     }
@@ -257,7 +257,7 @@ public class ChatMessageTextField : MonoBehaviour, IPointerClickHandler, IPointe
         if (linkIndex != -1)
         {
             TMP_LinkInfo linkInfo = _richText.textInfo.linkInfo[linkIndex];
-            string linkId = _formatter.ResolveLinkId(linkInfo.GetLinkID());
+            string linkId = ResolveLinkId(_formatter.ResolveLinkId(linkInfo.GetLinkID()));
             if (linkId.StartsWith("http"))
             {
                 if (IsWebUrl(linkId))

@@ -67,9 +67,15 @@ public class RichTextFormatter
         }
 
         var result = string.Join(" ", words);
-        var regexp = new Regex(@":([a-z0-9_]+):");
+        // Links are matched first and kept as they are, so that only plain text gets emoji sprites.
+        var regexp = new Regex(@"<link=""[^""]*"">.*?</link>|:([a-z0-9_]+):");
         result = regexp.Replace(result, match =>
         {
+            if (!match.Groups[1].Success)
+            {
+                return match.Value;
+            }
+
             var emojiName = match.Groups[1].Value;
             var emoji = _emojiSpriteSheet.GetSpriteDefinitionByName(emojiName);
             if (emoji != null)

@@ -148,9 +148,9 @@ public class EmojiSheetLoader
             {
                 foreach (var sprite in group.Sprites)
                 {
-                    if (sprite.Column > Columns || sprite.Row > Rows)
+                    if (sprite.Column < 1 || sprite.Row < 1 || sprite.Column > Columns || sprite.Row > Rows)
                     {
-                        Plugin.Logger.LogError($"Invalid [column x row] position for sprite \"{sprite.Name}\". Column and row values can't be greater than [{Columns} x {Rows}]");
+                        Plugin.Logger.LogError($"Invalid [column x row] position for sprite \"{sprite.Name}\". Column and row values must be from 1 up to [{Columns} x {Rows}]");
                         continue;
                     }
                     
