@@ -53,6 +53,8 @@ namespace BestHTTP
             values.Add(value);
         }
 
+        public void SetHeader(string name, string value) => _headers[name] = new List<string> { value };
+
         public void EnumerateHeaders(OnHeaderEnumerationDelegate callback, bool callBeforeSendCallback)
         {
             foreach (var header in _headers) callback(header.Key, header.Value);

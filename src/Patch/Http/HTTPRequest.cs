@@ -12,6 +12,6 @@ public class HTTPRequestPatch
     public static void EnumerateHeaders_Prefix(HTTPRequest __instance)
     {
         Plugin.Logger.LogInfoOnce("HTTPRequest.EnumerateHeaders called");
-        __instance.AddHeader("X-SolleVel-Version",Plugin.GetVersionString());
+        __instance.SetHeader("X-SolleVel-Version",Plugin.GetVersionString());
     }
 }

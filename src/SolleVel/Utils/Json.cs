@@ -13,7 +13,7 @@ public static class Json
         if (!System.IO.File.Exists(jsonPath))
             throw new System.IO.FileNotFoundException($"File {jsonPath} does not exist.");
 
-        var sr = new System.IO.StreamReader(jsonPath);
+        using var sr = new System.IO.StreamReader(jsonPath);
         var fileContents = sr.ReadToEnd();
 
         var data = fsJsonParser.Parse(fileContents);

@@ -89,6 +89,7 @@ namespace SolleVel.Patch.Match
                 friendsBtnSrc.SetAsFirstSibling();
                 GameObject.DestroyImmediate(_placeholder);
                 _placeholder = null;
+                friendsWinDesktop.SetSiblingIndex(_friendsWinDesktopIndex);
             }
         }
     }

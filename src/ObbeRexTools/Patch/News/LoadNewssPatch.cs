@@ -49,27 +49,32 @@ internal class LoadNewsPatch
             callback: (req, resp) => {
                 Plugin.Logger.LogInfo($"Go a response: {resp?.IsSuccess}, code: {resp?.StatusCode}, message: {resp?.Message}");
                 if (resp != null && resp.IsSuccess) {
-                    Plugin.Logger.LogInfo("Success: " + resp.DataAsText);
-                    var json = JSON.Parse(resp.DataAsText);
-                    Plugin.Logger.LogInfo($"SecondaryCount: {secondaryNewsItems.Length}, Data items Count: {json["items"].Count}");
-                    var itemsCount = secondaryNewsItems.Length;
-                    for (var i = 0; i < itemsCount + 1; i++) {
-                        if (i > (json["items"].Count - 1)) {
-                            continue;
-                        }
-                        var items = json["items"][i];
-                        Plugin.Logger.LogInfo($"News item: {items["title"]}");
-                        var dateTime = DateTime.Parse((string)items["createdAt"]);
+                    try {
+                        Plugin.Logger.LogInfo("Success: " + resp.DataAsText);
+                        var json = JSON.Parse(resp.DataAsText);
+                        Plugin.Logger.LogInfo($"SecondaryCount: {secondaryNewsItems.Length}, Data items Count: {json["items"].Count}");
+                        var itemsCount = secondaryNewsItems.Length;
+                        for (var i = 0; i < itemsCount + 1; i++) {
+                            if (i > (json["items"].Count - 1)) {
+                                continue;
+                            }
+                            var items = json["items"][i];
+                            Plugin.Logger.LogInfo($"News item: {items["title"]}");
+                            var dateTime = DateTime.Parse((string)items["createdAt"]);
 
-                        if (i == 0) {
-                            updatePrimaryNewsItem(primaryNewsItem, items["title"], items["content"], dateTime, items["url"]);
-                        }
-                        else {
-                            var j = i - 1;
-                            var newsItem = secondaryNewsItems[j];
-                            updateSecondaryNewsItem(newsItem, (string)items["title"], dateTime, (string)items["url"]);
+                            if (i == 0) {
+                                updatePrimaryNewsItem(primaryNewsItem, items["title"], items["content"], dateTime, items["url"]);
+                            }
+                            else {
+                                var j = i - 1;
+                                var newsItem = secondaryNewsItems[j];
+                                updateSecondaryNewsItem(newsItem, (string)items["title"], dateTime, (string)items["url"]);
 
+                            }
                         }
+                    } catch (Exception e) {
+                        Plugin.Logger.LogError($"Failed to read news: {e.Message}");
+                        unavailableUi.SetActive(true);
                     }
                 } else {
                     Plugin.Logger.LogError($"Failed to load news: {resp?.StatusCode} - {resp?.Message}");
