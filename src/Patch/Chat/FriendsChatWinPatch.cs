@@ -65,7 +65,7 @@ public class FriendsChatWinPatch
     {
         if (__instance.GetComponent<WindowBehavior>() == null)
         {
-            RectTransform bottomPanel = __instance
+            RectTransform backgroundPanel = __instance
                 .transform.Find("Window/Section_TopBigChat/Bkd")
                 .GetComponent<RectTransform>();
 
@@ -119,7 +119,7 @@ public class FriendsChatWinPatch
 
             var bottomPanelLayout = smallChatPanel.gameObject.AddComponent<HorizontalLayoutGroup>();
             
-            OptimizingViewport(__instance);
+            OptimizeViewport(__instance);
             Color color = viewport.color;
             color.a = 0.5f;
             viewport.color = color;
@@ -150,13 +150,13 @@ public class FriendsChatWinPatch
             var layoutElement = messagesPanel.gameObject.AddComponent<LayoutElement>();
             layoutElement.flexibleHeight = 10;
 
-            var bgLayout = bottomPanel.gameObject.AddComponent<LayoutElement>();
+            var bgLayout = backgroundPanel.gameObject.AddComponent<LayoutElement>();
             bgLayout.ignoreLayout = true;
             
-            bottomPanel.transform.SetParent(windowRect, false);
-            bottomPanel.transform.SetAsFirstSibling();
+            backgroundPanel.transform.SetParent(windowRect, false);
+            backgroundPanel.transform.SetAsFirstSibling();
             
-            bottomPanel.StretchToParent();
+            backgroundPanel.StretchToParent();
             
             var multilineInput = inputField.AddComponent<MultilineInputField>();
             var emojiAutocomplete = inputField.AddComponent<EmojiAutocomplete>();
@@ -173,7 +173,7 @@ public class FriendsChatWinPatch
             var rectImg = cornerRect.GetComponent<Image>();
             rectImg.color = new Color(0, 0, 0, 0);
 
-            rect.SetParent(bottomPanel, false);
+            rect.SetParent(backgroundPanel, false);
             rect.anchorMin = new Vector2(1, 0);
             rect.anchorMax = new Vector2(1, 0);
             rect.pivot = new Vector2(1, 0);
@@ -281,7 +281,7 @@ public class FriendsChatWinPatch
         ChatMessageEntryPatch.ChangeFontSize(newFontSize);
     }
 
-    private static void OptimizingViewport(FriendsChatWin __instance)
+    private static void OptimizeViewport(FriendsChatWin __instance)
     {
         var viewport = __instance
             .transform.Find("Window/Section_TopBigChat/Section_Messages/Panel_Messages/Scroll_Messages/Viewport");

@@ -12,18 +12,18 @@ namespace SolleVel.Patch.Inventory;
 public class DeckPickerWinPatch {
     [HarmonyPostfix]
     [HarmonyPatch("Awake")]
-    public static void PostFix_Awake(DeckPickerWin __instance) {
+    public static void Postfix_Awake(DeckPickerWin __instance) {
         var search = __instance.transform.parent.gameObject.AddComponent<DeckSearchField>();
         search.transform.SetParent(__instance.transform.parent.transform, false);
         
-        var _gridField = typeof(DeckPickerWin).GetField("_grid", BindingFlags.NonPublic | BindingFlags.Instance);
-        var grid = (GameObject)_gridField.GetValue(__instance);
+        var gridField = typeof(DeckPickerWin).GetField("_grid", BindingFlags.NonPublic | BindingFlags.Instance);
+        var grid = (GameObject)gridField.GetValue(__instance);
 
-        var _activeDeckId = typeof(DeckPickerWin).GetField("_activeDeckId", BindingFlags.NonPublic | BindingFlags.Instance);
-        var activeDeckId = (long)_activeDeckId.GetValue(__instance);
+        var activeDeckIdField = typeof(DeckPickerWin).GetField("_activeDeckId", BindingFlags.NonPublic | BindingFlags.Instance);
+        var activeDeckId = (long)activeDeckIdField.GetValue(__instance);
         
-        var _activeDeckTile = typeof(DeckPickerWin).GetField("_activeDeckTile", BindingFlags.NonPublic | BindingFlags.Instance);
-        var activeDeckTile = (DeckTile) _activeDeckTile.GetValue(__instance);
+        var activeDeckTileField = typeof(DeckPickerWin).GetField("_activeDeckTile", BindingFlags.NonPublic | BindingFlags.Instance);
+        var activeDeckTile = (DeckTile) activeDeckTileField.GetValue(__instance);
         
         search.InputField.onValueChanged.AddListener((string value) => {
             activeDeckId = 0L;
@@ -66,7 +66,7 @@ public class DeckSearchField : MonoBehaviour
             return;
         }
         
-        // 2) Create a background and RectTransform
+        // Create a background and RectTransform
         var backgroundGo = new GameObject("SolidBackground");
         backgroundGo.layer = rootCanvas.gameObject.layer;
         backgroundGo.transform.SetParent(parentTransform, false);
@@ -77,7 +77,7 @@ public class DeckSearchField : MonoBehaviour
         backgroundRect.anchorMax = new Vector2(0.5f, 1f);
         backgroundRect.pivot = new Vector2(0.5f, 1f);
         backgroundRect.anchoredPosition = new Vector2(0, 23);
-        // 3) Add a solid‐color Image
+        // Add a solid‐color Image
         var background = backgroundGo.AddComponent<Image>();
         background.color = new Color(0f, 0f, 0f, 1f);
         

@@ -21,18 +21,18 @@ internal class LoadNewsPatch
 
     public LoadNewsPatch(MenuNewsWidget instance, string languageCode)
     {
-        var _loadingUi = instance.GetType().GetField("_loadingUi", BindingFlags.NonPublic | BindingFlags.Instance);
-        var _unavailableUi = instance.GetType().GetField("_unavailableUi", BindingFlags.NonPublic | BindingFlags.Instance);
-        var _primaryNewsItem = instance.GetType().GetField("_primaryNewsItem", BindingFlags.NonPublic | BindingFlags.Instance);
-        var _secondaryNewsItems = instance.GetType().GetField("_secondaryNewsItems", BindingFlags.NonPublic | BindingFlags.Instance);
-        var _lastShownShownLanguage = instance.GetType().GetField("_lastShownShownLanguage", BindingFlags.NonPublic | BindingFlags.Instance);
-        _lastShownShownLanguage.SetValue(instance, languageCode);
+        var loadingUiField = instance.GetType().GetField("_loadingUi", BindingFlags.NonPublic | BindingFlags.Instance);
+        var unavailableUiField = instance.GetType().GetField("_unavailableUi", BindingFlags.NonPublic | BindingFlags.Instance);
+        var primaryNewsItemField = instance.GetType().GetField("_primaryNewsItem", BindingFlags.NonPublic | BindingFlags.Instance);
+        var secondaryNewsItemsField = instance.GetType().GetField("_secondaryNewsItems", BindingFlags.NonPublic | BindingFlags.Instance);
+        var lastShownLanguageField = instance.GetType().GetField("_lastShownShownLanguage", BindingFlags.NonPublic | BindingFlags.Instance);
+        lastShownLanguageField.SetValue(instance, languageCode);
 
         loadInProgressField = instance.GetType().GetField("_loadInProgress", BindingFlags.NonPublic | BindingFlags.Instance);
-        loadingUi = (GameObject)_loadingUi.GetValue(instance);
-        unavailableUi = (GameObject)_unavailableUi.GetValue(instance);
-        primaryNewsItem = (MenuNewsWidget.PrimaryNewsItem)_primaryNewsItem.GetValue(instance);
-        secondaryNewsItems = (MenuNewsWidget.SecondaryNewsItem[])_secondaryNewsItems.GetValue(instance);
+        loadingUi = (GameObject)loadingUiField.GetValue(instance);
+        unavailableUi = (GameObject)unavailableUiField.GetValue(instance);
+        primaryNewsItem = (MenuNewsWidget.PrimaryNewsItem)primaryNewsItemField.GetValue(instance);
+        secondaryNewsItems = (MenuNewsWidget.SecondaryNewsItem[])secondaryNewsItemsField.GetValue(instance);
         menuNewsWidget = instance;
 
         Plugin.Logger.LogInfo($"Initializing MenuNewsWidgetMod with language: {languageCode}");
@@ -58,17 +58,16 @@ internal class LoadNewsPatch
                             if (i > (json["items"].Count - 1)) {
                                 continue;
                             }
-                            var items = json["items"][i];
-                            Plugin.Logger.LogInfo($"News item: {items["title"]}");
-                            var dateTime = DateTime.Parse((string)items["createdAt"]);
+                            var item = json["items"][i];
+                            Plugin.Logger.LogInfo($"News item: {item["title"]}");
+                            var dateTime = DateTime.Parse(item["createdAt"]);
 
                             if (i == 0) {
-                                updatePrimaryNewsItem(primaryNewsItem, items["title"], items["content"], dateTime, items["url"]);
+                                updatePrimaryNewsItem(primaryNewsItem, item["title"], item["content"], dateTime, item["url"]);
                             }
                             else {
-                                var j = i - 1;
-                                var newsItem = secondaryNewsItems[j];
-                                updateSecondaryNewsItem(newsItem, (string)items["title"], dateTime, (string)items["url"]);
+                                var newsItem = secondaryNewsItems[i - 1];
+                                updateSecondaryNewsItem(newsItem, item["title"], dateTime, item["url"]);
 
                             }
                         }

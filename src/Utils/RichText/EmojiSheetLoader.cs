@@ -156,18 +156,18 @@ public class EmojiSheetLoader
                     
                     var spriteIndex = GetSpriteIndex(sprite);
 
-                    var tmp = new TMP_Sprite();
-                    tmp.id = spriteIndex;
-                    tmp.name = sprite.Name;
-                    tmp.unicode = spriteIndex;
-                    tmp.x = GetSpriteXOffset(sprite);
-                    tmp.y = Asset.spriteSheet.height - GetSpriteYOffset(sprite);
-                    tmp.width = Definition.SpriteSize;
-                    tmp.height = Definition.SpriteSize;
-                    tmp.xOffset = 0;
-                    tmp.yOffset = Definition.SpriteSize * 0.8f;
-                    tmp.xAdvance = Definition.SpriteSize;
-                    tmp.scale = 1f;
+                    var tmpSprite = new TMP_Sprite();
+                    tmpSprite.id = spriteIndex;
+                    tmpSprite.name = sprite.Name;
+                    tmpSprite.unicode = spriteIndex;
+                    tmpSprite.x = GetSpriteXOffset(sprite);
+                    tmpSprite.y = Asset.spriteSheet.height - GetSpriteYOffset(sprite);
+                    tmpSprite.width = Definition.SpriteSize;
+                    tmpSprite.height = Definition.SpriteSize;
+                    tmpSprite.xOffset = 0;
+                    tmpSprite.yOffset = Definition.SpriteSize * 0.8f;
+                    tmpSprite.xAdvance = Definition.SpriteSize;
+                    tmpSprite.scale = 1f;
                     
                     if (spriteIndex > (Columns * Rows) - 1)
                     {
@@ -175,7 +175,7 @@ public class EmojiSheetLoader
                         continue;
                     }
                     
-                    Asset.spriteInfoList[spriteIndex] = tmp;
+                    Asset.spriteInfoList[spriteIndex] = tmpSprite;
                 }
             }
         }
