@@ -16,11 +16,7 @@ public class Plugin : BaseUnityPlugin
     public static string GetVersionString()
     {
         var version = PluginInfo.PLUGIN_VERSION;
-        var alpha = true;
-        if (alpha)
-        {
-            version += $"-{Stability}";
-        }
+        version += $"-{Stability}";
         return version;
     }
 

@@ -151,7 +151,7 @@ public class ChatMessageTextField : MonoBehaviour, IPointerClickHandler, IPointe
 
     private void FormatText()
     {
-        int smallerSize = (int)_richText.fontSize - 1*4; // Adjust as needed for timestamp size
+        int smallerSize = (int)_richText.fontSize - 4; // Adjust as needed for timestamp size
         CultureInfo culture = new CultureInfo(LocalizationManager.Instance.CurrentCultureName);
         string formattedTimestamp;
         if (LocalizationManager.Instance.CurrentCultureName == "pl-PL")

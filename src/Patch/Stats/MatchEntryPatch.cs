@@ -68,18 +68,16 @@ namespace SolleVel.Patch.Stats
 			var playedAtLabel = playedAtObject.GetComponent<LocalizeTextMeshProUGUI>();
 			var textMesh = playedAtLabel.GetComponent<TextMeshProUGUI>();
 			
-			DateTime playedAt = matchEntryData.playedAt;
-			
 			var rect = playedAtLabel.GetComponent<RectTransform>();
-			Vector2 anchored = rect.offsetMin;
+			Vector2 left = rect.offsetMin;
 			Vector2 right = rect.offsetMax;
-			right.x += 250 + 15f;
-			anchored.x += 15f;
-			rect.offsetMin = anchored;
+			right.x += PlayedAtWidth + PlayedAtStartOffset;
+			left.x += PlayedAtStartOffset;
+			rect.offsetMin = left;
 			rect.offsetMax = right;
 			
 			textMesh.alignment =  TextAlignmentOptions.MidlineLeft;
-			playedAtLabel.SetLocalizedText(FormatPlayedAt(playedAt));
+			playedAtLabel.SetLocalizedText(FormatPlayedAt(matchEntryData.playedAt));
 		}
 		
 		private static void UpdateWinLossText(LocalizeTextMeshProUGUI winLossText)
@@ -87,8 +85,8 @@ namespace SolleVel.Patch.Stats
 			var rect = winLossText.GetComponent<RectTransform>();
 			Vector2 left = rect.offsetMin;
 			Vector2 right = rect.offsetMax;
-			right.x += 250 + 100;
-			left.x += 250 + 100;
+			right.x += PlayedAtWidth + 100;
+			left.x += PlayedAtWidth + 100;
 			rect.offsetMin = left;
 			rect.offsetMax = right;
 		}

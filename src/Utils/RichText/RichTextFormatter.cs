@@ -107,7 +107,7 @@ public class RichTextFormatter
             return linkId;
         }
 
-        var shortened = "ref:" + _richTextLinkIdLookup.Count();
+        var shortened = "ref:" + _richTextLinkIdLookup.Count;
         _richTextLinkIdLookup[shortened] = linkId;
 
         return shortened;
