@@ -23,7 +23,7 @@ public class DeckTests
     {
         Host.NewScene();
         InventoryPatch.DeckStats = [];
-        StatsPatch.MatchEntryData = [new MatchEntryExtended { deckId = 1, deckName = "Fire" }, new MatchEntryExtended { deckId = 2, deckName = "Ice" }];
+        StatsPatch.MatchEntryData = [new MatchEntryExtended { deckId = 1, deckName = "Fire" }, new MatchEntryExtended { deckId = 2, deckName = "Ice" }, new MatchEntryExtended { deckId = 2, deckName = "Ice" }];
         using var server = Host.Serve(
             ("config.json", """{"API":"https://api.example","CarHerder":"https://herder.example"}"""),
             ("fetchInventory", """{"resultCode":"Success","decks":[{"id":1,"DisplayName":"Fire"},{"id":2,"DisplayName":"Ice"},{"id":3,"DisplayName":"Storm"}]}"""),
@@ -58,13 +58,13 @@ public class DeckTests
         var saved = false;
         services.Inventory.SaveDeck(ice, ok => saved = ok);
         Assert.True(saved);
-        Assert.Equal("Frost", StatsPatch.MatchEntryData[1].deckName);
+        Assert.Equal(new[] { "Frost", "Frost" }, StatsPatch.MatchEntryData.Where(m => m.deckId == 2).Select(m => m.deckName));
 
         var deleted = false;
         services.Inventory.DeleteDeck(services.Inventory.Decks[0], ok => deleted = ok);
         Assert.True(deleted);
         Assert.DoesNotContain(InventoryPatch.DeckStats, s => s.deckId == 1);
-        Assert.Equal(new[] { -1, 2 }, StatsPatch.MatchEntryData.Select(m => m.deckId));
+        Assert.Equal(new[] { -1, 2, 2 }, StatsPatch.MatchEntryData.Select(m => m.deckId));
         Assert.Empty(Engine.Exceptions);
     }
 

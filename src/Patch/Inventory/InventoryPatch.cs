@@ -108,8 +108,7 @@ public class InventoryPatch
     // Sync MatchEntry Data
     public static void UpdateMatchEntryData(Deck deck)
     {
-        var match = StatsPatch.MatchEntryData.Find(me => me.deckId == deck.id);
-        if (match != null)
+        foreach (var match in StatsPatch.MatchEntryData.FindAll(me => me.deckId == deck.id))
         {
             match.deckName = deck.DisplayName;
         }
